@@ -86,6 +86,9 @@ namespace OfficePlugIns
                     // Matches are case-sensitive and whole-word only.
                     doc.Replace(key, value, true, true);
                 }
+                // 案由和提取时间
+                doc.Replace("case_Reason", case_Reason, true, true);
+                doc.Replace("extract_Time", extract_Time, true, true);
                 return true;
             }
             catch
