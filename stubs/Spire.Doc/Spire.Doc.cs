@@ -23,6 +23,8 @@ namespace Spire.Doc
         internal WordprocessingDocument Package;
         internal uint PictureCount;
 
+        internal W.Body Body => Package.MainDocumentPart.Document.Body;
+
         public List<Section> Sections { get; } = new List<Section>();
 
         /// <summary>Opens a copy of the file in memory; the file itself stays unchanged.</summary>
@@ -32,7 +34,7 @@ namespace Spire.Doc
             byte[] bytes = File.ReadAllBytes(fileName);
             stream.Write(bytes, 0, bytes.Length);
             Package = WordprocessingDocument.Open(stream, true);
-            Sections.Add(new Section(this, Package.MainDocumentPart.Document.Body));
+            Sections.Add(new Section(this, Body));
         }
 
         /// <summary>A new empty section, kept apart from the body until it is removed.</summary>
@@ -46,7 +48,7 @@ namespace Spire.Doc
         public void SaveToFile(string fileName, FileFormat fileFormat)
         {
             // Word needs a paragraph in every cell.
-            foreach (W.TableCell cell in Package.MainDocumentPart.Document.Body.Descendants<W.TableCell>())
+            foreach (W.TableCell cell in Body.Descendants<W.TableCell>())
             {
                 if (!cell.Elements<W.Paragraph>().Any())
                 {
@@ -71,11 +73,15 @@ namespace Spire.Doc
             string edge = wholeWord ? @"(?<!\w)" + Regex.Escape(matchString) + @"(?!\w)" : Regex.Escape(matchString);
             Regex regex = new Regex(edge, caseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase);
             int count = 0;
-            foreach (W.Text text in Package.MainDocumentPart.Document.Body.Descendants<W.Text>())
+            foreach (W.Text text in Body.Descendants<W.Text>())
             {
-                count += regex.Matches(text.Text).Count;
-                text.Text = regex.Replace(text.Text, m => newValue);
-                text.Space = SpaceProcessingModeValues.Preserve;
+                int before = count;
+                string replaced = regex.Replace(text.Text, m => { count++; return newValue; });
+                if (count > before)
+                {
+                    text.Text = replaced;
+                    text.Space = SpaceProcessingModeValues.Preserve;
+                }
             }
             return count;
         }
@@ -267,7 +273,7 @@ namespace Spire.Doc
         /// <summary>Goes to the start of the bookmark, the only place the callers ask for.</summary>
         public void MoveToBookmark(string bookmarkName, bool isStart, bool isAfter)
         {
-            start = doc.Package.MainDocumentPart.Document.Body.Descendants<W.BookmarkStart>().FirstOrDefault(b => b.Name == bookmarkName)
+            start = doc.Body.Descendants<W.BookmarkStart>().FirstOrDefault(b => b.Name == bookmarkName)
                 ?? throw new ArgumentException("The document has no bookmark " + bookmarkName);
         }
 
