@@ -272,6 +272,7 @@ namespace OfficePlugIns
                         // Keeps the aspect ratio at a fixed width of 400, e.g. an 800×600 image
                         // becomes 400×300.
                         pic.Height = (float)(image.Height * 1.0 / (image.Width * 1.0 / pic.Width));
+                        image.Dispose();
                         paragraph.Format.HorizontalAlignment = HorizontalAlignment.Center;
                         #endregion
                     }
@@ -376,6 +377,7 @@ namespace OfficePlugIns
                     pic.Width = 70;
                     pic.Height = (float)(image.Height * 1.0 / (image.Width * 1.0 / pic.Width));
                 }
+                image.Dispose();
             }
         }
 
