@@ -141,12 +141,12 @@ namespace OfficePlugIns
                 // Data starts at row index 3 of the first table, which assumes the template has
                 // three header rows above it.
                 int rowStart = 3;
-                int columnStart = 7;
+                int columnTotal = 7;
                 int rowTotal = listDatas.Count;
                 // Splits the first cell of that row into 7 columns by listDatas.Count rows, one
                 // row per file and one column per tuple field; with 2 files, rows 3 and 4 get
                 // filled.
-                table.Rows[rowStart].Cells[0].SplitCell(columnStart, rowTotal);
+                table.Rows[rowStart].Cells[0].SplitCell(columnTotal, rowTotal);
 
 
 
@@ -203,8 +203,8 @@ namespace OfficePlugIns
         public void ExportInspectionPhotos()
         {
             int i = 0;
-            string bookMarkSave = "picListTitle";
-            string wordMarkSave = "picListExcel";
+            string bookMarkPrefix = "picListTitle";
+            string wordMarkPrefix = "picListExcel";
             BookmarksNavigator bookMarkNavigator = new BookmarksNavigator(doc);
             foreach (string dir in picsPathList)
             {
@@ -212,10 +212,10 @@ namespace OfficePlugIns
                 {
                     // The bookmark suffix starts at 0, so the template must hold picListTitle0,
                     // picListTitle1 and so on, one per added folder in order.
-                    string bookMarkTitle = bookMarkSave + (i).ToString();
+                    string bookMarkTitle = bookMarkPrefix + (i).ToString();
                     // i is incremented here, so the label below uses the one-based count: the
                     // first folder gets "D01".
-                    string wordMarkExcel = wordMarkSave + (i++).ToString();
+                    string wordMarkExcel = wordMarkPrefix + (i++).ToString();
 
                     // A missing bookmark throws, and the catch below skips only that folder; i has
                     // already advanced, so later folders keep their numbers.
