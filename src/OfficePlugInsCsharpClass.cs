@@ -75,7 +75,6 @@ namespace OfficePlugIns
                 foreach (KeyValuePair<String, String> kvp in replacedatas)
                 {
                     // 替换文本
-                    string key = kvp.Key;
                     string value = kvp.Value;
                     // A null value is replaced by an empty string, so the placeholder is removed
                     // instead of left in the text.
@@ -84,7 +83,7 @@ namespace OfficePlugIns
                         value = "";
                     }
                     // Matches are case-sensitive and whole-word only.
-                    doc.Replace(key, value, true, true);
+                    doc.Replace(kvp.Key, value, true, true);
                 }
                 // 案由和提取时间
                 doc.Replace("case_Reason", case_Reason, true, true);
@@ -212,7 +211,7 @@ namespace OfficePlugIns
                 {
                     // The bookmark suffix starts at 0, so the template must hold picListTitle0,
                     // picListTitle1 and so on, one per added folder in order.
-                    string bookMarkTitle = bookMarkPrefix + (i).ToString();
+                    string bookMarkTitle = bookMarkPrefix + i.ToString();
                     // i is incremented here, so the label below uses the one-based count: the
                     // first folder gets "D01".
                     string wordMarkExcel = wordMarkPrefix + (i++).ToString();
